@@ -197,10 +197,10 @@ namespace Import2015TP_WPF
                 if (element == null)
                     continue;
                 var src = element.GetAttribute("src");
-                // Replace rewrites every occurrence of "Image" in src, not only a leading one.
+                // Only a src that starts with "Image" gets the dependency folder in front.
                 // Example: source folder C:\tp, DependentFilesPath "deps", src "Image\a.bmp"
                 // becomes "C:\tp\deps\Image\a.bmp".
-                var newPath = src.Replace("Image", DependencyPath + "\\Image");
+                var newPath = src.StartsWith("Image") ? DependencyPath + "\\" + src : src;
                 if (newPath != null)
                 {
                     element.SetAttribute("src", newPath);
@@ -269,6 +269,7 @@ namespace Import2015TP_WPF
             // This must run after Load because it reads the loaded document. It replaces the
             // folder set when browsing, and ChangeImagePath uses its result.
             GetDepencyPath();
+            ChangeBlockToolSourceIdValue();
             ChangeStockToolRefNode();
             // Runs before ChangeANode2ZNode. The element it creates already has the new name, so
             // the later CAdUiPaletteSet rename does not select it.
