@@ -53,6 +53,18 @@ namespace Import2015TP_WPF
                 DependencyPath = path + @"\";
             }
         }
+        private void button2_Click(object sender, RoutedEventArgs e)
+        {
+            SaveFileDialog fileDialog = new SaveFileDialog();
+            fileDialog.DefaultExt = ".xml";
+            fileDialog.Filter = "(*.xml)|*.xml";
+            fileDialog.FileName = textBlock_2018.Text;
+
+            if (fileDialog.ShowDialog().Value)
+            {
+                Path_2018 = textBlock_2018.Text = fileDialog.FileName;
+            }
+        }
         private void ChangeBlockToolSourceIdValue()
         {
             if (xDoc == null)
