@@ -242,11 +242,13 @@ namespace Import2015TP_WPF
         private void ReplaceAllNode(string oldNodeName, string newNodeName)
         {
             // Every element with this name anywhere in the document is replaced in place under its
-            // own parent, keeping its content and attributes.
+            // own parent, keeping its content and attributes. Count reads the whole list before any
+            // change, and walking it from the end renames a nested element before the copy of its
+            // ancestor's content is taken.
             XmlNodeList palList = xDoc.SelectNodes("//" + oldNodeName);
-            foreach (var palette in palList)
+            for (int i = palList.Count - 1; i >= 0; i--)
             {
-                XmlElement element = palette as XmlElement;
+                XmlElement element = palList[i] as XmlElement;
                 if (element == null)
                     continue;
 
@@ -275,27 +277,36 @@ namespace Import2015TP_WPF
             // Set before Load so that DTDs or external entities referenced by the file are not
             // resolved.
             xDoc.XmlResolver = null;
-            // The same document object is reused across clicks. Load replaces whatever an earlier
-            // conversion left in it.
-            xDoc.Load(Path_2015);
-            // This must run after Load because it reads the loaded document. It replaces the
-            // folder set when browsing, and ChangeImagePath uses its result.
-            GetDepencyPath();
-            ChangeBlockToolSourceIdValue();
-            ChangeStockToolRefNode();
-            // Runs before ChangeANode2ZNode. The element it creates already has the new name, so
-            // the later CAdUiPaletteSet rename does not select it.
-            ReplaceEvnoTecPaletteSetNode();
-            ChangeShapeNode();
-            ChangeResDllName();
-            ChangeImagePath();
-            ChangeANode2ZNode();
+            // A file that is missing or can't be read or converted, or a target that can't be
+            // written, is reported here and the window stays open.
+            try
+            {
+                // The same document object is reused across clicks. Load replaces whatever an earlier
+                // conversion left in it.
+                xDoc.Load(Path_2015);
+                // This must run after Load because it reads the loaded document. It replaces the
+                // folder set when browsing, and ChangeImagePath uses its result.
+                GetDepencyPath();
+                ChangeBlockToolSourceIdValue();
+                ChangeStockToolRefNode();
+                // Runs before ChangeANode2ZNode. The element it creates already has the new name, so
+                // the later CAdUiPaletteSet rename does not select it.
+                ReplaceEvnoTecPaletteSetNode();
+                ChangeShapeNode();
+                ChangeResDllName();
+                ChangeImagePath();
+                ChangeANode2ZNode();
 
-            // Saves to the current target box text, which the user may have edited after Path_2018
-            // was derived.
-            String newFileName = textBlock_2018.Text;
-            xDoc.Save(newFileName);
-            MessageBox.Show("Convert to 2018 format succeed!", "Info");         
+                // Saves to the current target box text, which the user may have edited after Path_2018
+                // was derived.
+                String newFileName = textBlock_2018.Text;
+                xDoc.Save(newFileName);
+                MessageBox.Show("Convert to 2018 format succeed!", "Info");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Error");
+            }
         }
         private void CancelBTN_Click(object sender, RoutedEventArgs e)
         {
@@ -307,7 +318,9 @@ namespace Import2015TP_WPF
             Path_2015 = textBlock_2015.Text;
             // Short text such as a drive root "C:\" is ignored, so the target is only derived from
             // a longer path. Example: "D:\in\pal.xtp" gives "D:\in\pal_ZALDELIX2018F.xml".
-            if (Path_2015.Length <= 3)
+            // Text with a character no path may hold, such as a pasted path in quotes, is ignored
+            // too, as the Path methods below throw on it.
+            if (Path_2015.Length <= 3 || Path_2015.IndexOfAny(System.IO.Path.GetInvalidPathChars()) >= 0)
             {
                 return;  
             }
