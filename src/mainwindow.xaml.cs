@@ -134,12 +134,12 @@ namespace Import2015TP_WPF
                 // Values are mapped by position: the old element's i-th attribute is written under
                 // the i-th name here. The old element therefore needs at least seven attributes,
                 // in this order.
-                List<string> changedAttributeValues = new List<string>() { "ActivePaletteIndex", "TitleBarLocation", "AutoRollup", "Name", "Style", "Opacity", "Visible"  };
+                List<string> changedAttributeNames = new List<string>() { "ActivePaletteIndex", "TitleBarLocation", "AutoRollup", "Name", "Style", "Opacity", "Visible"  };
 
                 XmlElement newElement = xDoc.CreateElement("CZdUiPaletteSet");
-                for (int i = 0; i < 7; i++)
+                for (int i = 0; i < changedAttributeNames.Count; i++)
                 {
-                    newElement.SetAttribute(changedAttributeValues[i], attributeValues[i]);
+                    newElement.SetAttribute(changedAttributeNames[i], attributeValues[i]);
                 }
                 newElement.SetAttribute("RolloverOpacity", "100");
                 var root = xDoc.SelectSingleNode("//PaletteSetUI");
