@@ -143,11 +143,10 @@ namespace Import2015TP_WPF
                 }
                 newElement.SetAttribute("RolloverOpacity", "100");
                 var root = xDoc.SelectSingleNode("//PaletteSetUI");
-                var rootElem = root as XmlElement;
 
                 // The old element must be a direct child of the first PaletteSetUI node, or
                 // ReplaceChild throws.
-                rootElem.ReplaceChild(newElement, oldElement);
+                root.ReplaceChild(newElement, oldElement);
             }
         }
         private void ChangeShapeNode()
